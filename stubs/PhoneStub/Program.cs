@@ -52,6 +52,7 @@ namespace PhoneStub
 					}
 				}catch (Exception e){
 					Console.WriteLine("PhoneStub - write failed: {0}", e.Message);
+					request.InputStream.CopyTo(Stream.Null);
 					response.StatusCode = 500;
 				}
 				receiving = 0;
