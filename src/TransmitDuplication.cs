@@ -59,12 +59,12 @@ namespace TransmitDoc
 			// 
 			this.AcceptButton = this.OverwriteButton;
 			this.CancelButton = this.CancelDupButton;
+			this.FormBorderStyle = FormBorderStyle.FixedDialog;
 			this.ClientSize = new Size(384, 100);
 			this.ControlBox = false;
 			this.Controls.Add(this.message);
 			this.Controls.Add(this.OverwriteButton);
 			this.Controls.Add(this.CancelDupButton);
-			this.FormBorderStyle = FormBorderStyle.FixedDialog;
 			this.Name = "TransmitDuplication";
 			this.ShowInTaskbar = false;
 			this.StartPosition = FormStartPosition.CenterParent;
