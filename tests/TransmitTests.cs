@@ -38,6 +38,7 @@ namespace TransmitDoc.Tests
 		readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 		readonly string phone;
 		readonly string doc;
+		readonly string received;
 		readonly byte[] content = new byte[3000000];
 		readonly List<Process> processes = new List<Process>();
 		readonly StringBuilder output = new StringBuilder();
@@ -47,6 +48,7 @@ namespace TransmitDoc.Tests
 		{
 			phone = Directory.CreateDirectory(Path.Combine(dir, "phone")).FullName;
 			doc = Path.Combine(dir, "doc.bin");
+			received = Path.Combine(phone, "doc.bin");
 			new Random(1).NextBytes(content);
 			File.WriteAllBytes(doc, content);
 		}
@@ -121,14 +123,14 @@ namespace TransmitDoc.Tests
 			Run("xdotool", "mousemove --window " + Window(name).Groups[1].Value + " 5 5 click 1");
 		}
 
-		string Received()
-		{
-			return Path.Combine(phone, "doc.bin");
-		}
-
-		void BigDocument()
+		/// A transfer of 300 MB, once its first bytes are sent.
+		Process BigUpload()
 		{
 			using (FileStream file = File.OpenWrite(doc)) file.SetLength(300L << 20);
+			Phone();
+			Process app = Transmit();
+			Until(() => Printed("GetTransmitDataSize"));
+			return app;
 		}
 
 		[Fact]
@@ -149,7 +151,7 @@ namespace TransmitDoc.Tests
 			Process app = Transmit();
 			Window("2.9/2.9MB (100%) ");
 			Window("転送完了");
-			Assert.Equal(content, File.ReadAllBytes(Received()));
+			Assert.Equal(content, File.ReadAllBytes(received));
 			Assert.True(Printed("GetDataSize - 転送容量: 3000000 byte"));
 			Assert.True(File.Exists(doc));
 			Click("OK");
@@ -161,16 +163,16 @@ namespace TransmitDoc.Tests
 		[InlineData(false)]
 		public void SameNameOnThePhoneAsksToOverwrite(bool overwrite)
 		{
-			File.WriteAllText(Received(), "old");
+			File.WriteAllText(received, "old");
 			Phone();
 			Process app = Transmit();
 			Click(overwrite ? "上書き" : "キャンセル");
 			if (overwrite){
 				Window("転送完了");
-				Assert.Equal(content, File.ReadAllBytes(Received()));
+				Assert.Equal(content, File.ReadAllBytes(received));
 			}else{
 				Assert.True(app.WaitForExit(10000));
-				Assert.Equal("old", File.ReadAllText(Received()));
+				Assert.Equal("old", File.ReadAllText(received));
 			}
 		}
 
@@ -189,7 +191,7 @@ namespace TransmitDoc.Tests
 			if (code == 2) File.Delete(doc);
 			if (code == 3) for (int i = 0; i < 1000; i++) File.WriteAllText(Path.Combine(phone, i + ".txt"), "");
 			if (code == 4) using (FileStream file = File.OpenWrite(doc)) file.SetLength((2L << 30) + 1);
-			if (code == 6) Directory.CreateDirectory(Received());
+			if (code == 6) Directory.CreateDirectory(received);
 			if (code != 1) Phone(code == 5 ? content.Length - 1 : 1L << 40, code == 8 ? "0.9" : "1.0");
 			if (code == 7){
 				/// another upload that the phone is still receiving
@@ -214,7 +216,7 @@ namespace TransmitDoc.Tests
 			Phone();
 			Click("Retry");
 			Window("転送完了");
-			Assert.Equal(content, File.ReadAllBytes(Received()));
+			Assert.Equal(content, File.ReadAllBytes(received));
 			Click("OK");
 			Assert.True(app.WaitForExit(10000));
 		}
@@ -222,10 +224,7 @@ namespace TransmitDoc.Tests
 		[Fact]
 		public void DroppedConnectionShowsEDT009()
 		{
-			BigDocument();
-			Phone();
-			Process app = Transmit();
-			Until(() => Printed("GetTransmitDataSize"));
+			Process app = BigUpload();
 			stub.Kill();
 			Until(() => Printed("エラー番号: 9"));
 			Click("Cancel");
@@ -235,14 +234,11 @@ namespace TransmitDoc.Tests
 		[Fact]
 		public void CancelStopsTheUploadWithoutError()
 		{
-			BigDocument();
-			Phone();
-			Process app = Transmit();
-			Until(() => Printed("GetTransmitDataSize"));
+			Process app = BigUpload();
 			Click("中止");
 			Assert.True(app.WaitForExit(10000));
 			Assert.False(Printed("エラー番号"));
-			Assert.True(new FileInfo(Received()).Length < 300L << 20);
+			Assert.True(new FileInfo(received).Length < 300L << 20);
 		}
 
 		[Fact]
@@ -252,7 +248,7 @@ namespace TransmitDoc.Tests
 			Transmit(" DEL");
 			Window("転送完了");
 			Assert.False(File.Exists(doc));
-			Assert.Equal(content, File.ReadAllBytes(Received()));
+			Assert.Equal(content, File.ReadAllBytes(received));
 		}
 	}
 }
