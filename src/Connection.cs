@@ -18,8 +18,8 @@ namespace TransmitDoc
 	public class Connection
 	{
 		/// スマートフォン側のアプリのポートとバージョン
-		public const int Port = 8080;
-		public const string Version = "1.0";
+		private const int Port = 8080;
+		private const string Version = "1.0";
 		private const int MaxFileCount = 1000;
 		private const long MaxFileSize = 2L * 1024 * 1024 * 1024;
 
