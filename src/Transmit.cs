@@ -161,7 +161,7 @@ namespace TransmitDoc
 			SetTransmitInfoText(uploadSizeStr + "/" + uploadMaxSizeStr + " (" + parsent.ToString() + "%) ");
 		}
 
-		private delegate void SetProgressBarValueCallback(long uploadSize);
+		private delegate void SetProgressBarValueCallback(long parsent);
 		/// <summary>
 		/// 転送具合のバーの変更
 		/// </summary>
