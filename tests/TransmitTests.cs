@@ -81,9 +81,14 @@ namespace TransmitDoc.Tests
 			Until(() => { lock (log) return log.ToString().Contains("listening"); });
 		}
 
+		/// On a busy machine Mono now and then fails to open the display and exits: then it is started again.
 		Process Transmit(string del = "")
 		{
-			return Start("TransmitDoc.exe", "-f \"" + doc + "\" -ip 127.0.0.1 -x 400 -y 300" + del, output);
+			for (int attempt = 0; ; attempt++){
+				Process app = Start("TransmitDoc.exe", "-f \"" + doc + "\" -ip 127.0.0.1 -x 400 -y 300" + del, output);
+				Until(() => Printed("argv.Length") || app.HasExited);
+				if (Printed("argv.Length") || attempt == 9) return app;
+			}
 		}
 
 		bool Printed(string text)
@@ -137,6 +142,8 @@ namespace TransmitDoc.Tests
 		public void StartOpensTheWindowCentredOnThePoint()
 		{
 			Transmit();
+			/// the error box opens after Load has moved the window
+			Window("転送エラー");
 			Match window = Window("転送中");
 			Assert.InRange(int.Parse(window.Groups[4].Value) + int.Parse(window.Groups[2].Value) / 2, 380, 420);
 			Assert.InRange(int.Parse(window.Groups[5].Value) + int.Parse(window.Groups[3].Value) / 2, 280, 320);
